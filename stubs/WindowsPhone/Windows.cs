@@ -207,12 +207,9 @@ namespace System.Windows
 
     public class Application
     {
-        private static string s_Folder;
-
         public Application()
         {
             Current = this;
-            s_Folder = Path.GetDirectoryName(GetType().Assembly.Location);
             Resources = new ResourceDictionary { _Next = () => PhoneHost.Theme };
             ApplicationLifetimeObjects = new List<object>();
         }
@@ -230,11 +227,12 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// A content file of the application's package, or null where there is none.
+        /// A content file of the application's package (copied beside the program that runs it), or
+        /// null where there is none.
         /// </summary>
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
-            string path = Path.Combine(s_Folder, uriResource.OriginalString.TrimStart('/'));
+            string path = Path.Combine(AppContext.BaseDirectory, uriResource.OriginalString.TrimStart('/'));
             return File.Exists(path) ? new StreamResourceInfo(File.OpenRead(path), null) : null;
         }
 

@@ -356,7 +356,16 @@ namespace System.Windows
             {
                 return;
             }
-            object value = _Path.Length == 0 ? source : source.GetType().GetProperty(_Path).GetValue(source);
+            object value;
+            try
+            {
+                value = _Path.Length == 0 ? source : source.GetType().GetProperty(_Path).GetValue(source);
+            }
+            catch (TargetInvocationException)
+            {
+                // As in Silverlight, a source that throws leaves the target as it was.
+                return;
+            }
             _Updating = true;
             try
             {
