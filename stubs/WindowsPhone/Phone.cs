@@ -298,12 +298,15 @@ namespace Microsoft.Phone
 {
     /// <summary>
     /// Hands on to StbImageSharp; pixels are ARGB as Silverlight's WriteableBitmap keeps them.
+    /// Like the phone's, it reads the stream from where it stands.
     /// </summary>
     public static class PictureDecoder
     {
         public static WriteableBitmap DecodeJpeg(Stream source)
         {
-            StbImageSharp.ImageResult image = StbImageSharp.ImageResult.FromStream(source, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            MemoryStream rest = new MemoryStream();
+            source.CopyTo(rest);
+            StbImageSharp.ImageResult image = StbImageSharp.ImageResult.FromMemory(rest.ToArray(), StbImageSharp.ColorComponents.RedGreenBlueAlpha);
             WriteableBitmap bitmap = new WriteableBitmap(image.Width, image.Height);
             for (int i = 0; i < bitmap.Pixels.Length; i++)
             {
