@@ -103,9 +103,8 @@ namespace CallingCardApp
                         // the binding never receives null.
                         if (_picStream != null)
                         {
-                            // The stream is decoded again on every read of Picture; it is not
-                            // rewound first, so a second read starts wherever the last decode left
-                            // its position.
+                            // The stream is decoded again on every read of Picture, from its start.
+                            _picStream.Position = 0;
                             return Microsoft.Phone.PictureDecoder.DecodeJpeg(_picStream);
                         }
                     }
@@ -196,8 +195,8 @@ namespace CallingCardApp
             other.Name = _Name;
             other.EditMode = _EditMode;
             other.PhoneNumber = _PhoneNumber;
-            // The picture stream is shared with the copy, not duplicated, so both items read the
-            // same stream and position.
+            // The picture stream is shared with the copy, not duplicated; each read of Picture
+            // decodes it from the start.
             other._picStream = _picStream;
         }
 

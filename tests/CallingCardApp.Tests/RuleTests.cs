@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -31,6 +33,14 @@ namespace CallingCardApp.Tests
             steps.PopulateDialingOrderList("[a],,,[p]12w[n]");
             Assert.Equal(new[] { "[a]", ",,,", "[p]", "12", "w", "[n]" }, steps.DialingOrderList.Select(s => s.Name));
             Assert.Equal("[a],,,[p]12w[n]", steps.GetPattern());
+        }
+
+        [Fact]
+        public void AContactPictureDecodesFromTheStartOnEveryRead()
+        {
+            ContactItemViewModel contact = new ContactItemViewModel { PicStream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "alice.jpg")) };
+            Assert.Equal(8, contact.Picture.PixelWidth);
+            Assert.Equal(6, contact.Picture.PixelHeight);
         }
     }
 }
