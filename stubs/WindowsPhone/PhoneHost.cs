@@ -201,7 +201,7 @@ namespace WindowsPhone
                     _Show();
                     return;
                 case "tap":
-                    _Tap(words.Length > 3 ? _InItem(words[1], words[2]) : _Page, words.Last());
+                    _Tap(words.Length > 3 ? _InItem(words[1], words[2]) : _Page, words.Length > 3 ? words[3] : line.Substring(4));
                     return;
                 case "select":
                     FrameworkElement scope = words.Length > 3 ? _InItem(words[1], words[2]) : _Page;
@@ -403,7 +403,7 @@ namespace WindowsPhone
             string disabled = element is Control && !((Control)element).IsEnabled ? " disabled" : "";
             if (element is TextBlock)
             {
-                if (((TextBlock)element).Text.Length > 0)
+                if (!string.IsNullOrEmpty(((TextBlock)element).Text))
                 {
                     texts.Add(((TextBlock)element).Text.Replace("\r\n", " ").Trim());
                 }

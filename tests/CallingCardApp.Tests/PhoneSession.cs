@@ -43,12 +43,43 @@ namespace CallingCardApp.Tests
         }
 
         /// <summary>
-        /// Writes a file of the app's isolated store, which the first run made.
+        /// Runs the phone once to make its store, then writes the app's files as the app writes
+        /// them: the cards file with the sample cards, and the settings file (key TAB type TAB
+        /// value lines). An entry is "Name|number"; the favourites are padded to ten slots.
         /// </summary>
-        public void Write(string file, string text)
+        public PhoneSession Seed(string[] recents, string[] faves, string number, params string[] settings)
         {
-            string store = Directory.GetDirectories(Path.Combine(Home, "IsolatedStorage"), "AppFiles", SearchOption.AllDirectories).Single();
-            File.WriteAllText(Path.Combine(store, file), text);
+            string store = _Store();
+            string[] slots = faves.Concat(Enumerable.Repeat("|", 10 - faves.Length)).ToArray();
+            string[] lines = new[] { "$Recents$", recents.Length.ToString() }
+                .Concat(recents.SelectMany(r => r.Split('|')))
+                .Concat(new[] { "$Faves$", "10" }).Concat(slots.SelectMany(f => f.Split('|')))
+                .Concat(new[] { "$NumberChosen$", number, "$Cards$", "Name,Pattern,AccessNumber,Pin,DestFindRep" })
+                .Concat(new[] { "Sample 1|[a],,,[p],,,[n]|1-800-123-4567|||", "Sample 2 (To Edit before dialing)|[a][p][n]|||+=00?1&|" })
+                .ToArray();
+            File.WriteAllLines(Path.Combine(store, "CardsFile.dat"), lines);
+            File.WriteAllLines(Path.Combine(store, "__ApplicationSettings"), settings);
+            return this;
+        }
+
+        public PhoneSession WriteCardsFile(string text)
+        {
+            File.WriteAllText(Path.Combine(_Store(), "CardsFile.dat"), text);
+            return this;
+        }
+
+        private string _Store()
+        {
+            Run();
+            return Directory.GetDirectories(Path.Combine(Home, "IsolatedStorage"), "AppFiles", SearchOption.AllDirectories).Single();
+        }
+
+        /// <summary>
+        /// What the phone printed after the last time it printed the marker.
+        /// </summary>
+        public static string After(string output, string marker)
+        {
+            return output.Substring(output.LastIndexOf(marker) + marker.Length);
         }
     }
 }
