@@ -291,10 +291,6 @@ namespace System.Windows.Controls
             {
                 return (_SelectedIndex >= 0 && _SelectedIndex < Items.Count) ? Items[_SelectedIndex] : null;
             }
-            set
-            {
-                SelectedIndex = Items.IndexOf(value);
-            }
         }
 
         internal override void _ItemsChanged()

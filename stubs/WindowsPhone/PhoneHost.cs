@@ -44,7 +44,6 @@ namespace WindowsPhone
             theme["PhoneForegroundColor"] = foreground;
             theme["PhoneAccentColor"] = accent;
             theme["PhoneForegroundBrush"] = new SolidColorBrush(foreground);
-            theme["PhoneAccentBrush"] = new SolidColorBrush(accent);
             return theme;
         }
 

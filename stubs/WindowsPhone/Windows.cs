@@ -5,9 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Resources;
 using System.Windows.Threading;
 using WindowsPhone;
@@ -275,11 +273,6 @@ namespace System.Windows
             {
                 _Entries[key] = value;
             }
-        }
-
-        public bool Contains(object key)
-        {
-            return _Entries.ContainsKey(key);
         }
 
         internal bool _TryFind(object key, out object value, bool further)
