@@ -16,6 +16,39 @@ namespace CallingCardApp.Tests
 
         public string Run(string[] args, params string[] lines)
         {
+            using (Process phone = _Start(args, lines))
+            {
+                phone.StandardInput.Close();
+                string output = phone.StandardOutput.ReadToEnd();
+                phone.WaitForExit();
+                Assert.True(phone.ExitCode == 0, output + phone.StandardError.ReadToEnd());
+                return output;
+            }
+        }
+
+        /// <summary>
+        /// Types the lines and, while the phone still runs, waits up to ten seconds for the app's
+        /// cards file to hold the text; then ends the phone without closing the app.
+        /// </summary>
+        public bool StoresWhileRunning(string text, params string[] lines)
+        {
+            using (Process phone = _Start(new string[0], lines))
+            {
+                Stopwatch clock = Stopwatch.StartNew();
+                bool stored = false;
+                while (!stored && clock.ElapsedMilliseconds < 10000)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    string[] files = Directory.Exists(Home) ? Directory.GetFiles(Home, "CardsFile.dat", SearchOption.AllDirectories) : new string[0];
+                    stored = files.Length == 1 && File.ReadAllText(files[0]).Contains(text);
+                }
+                phone.Kill();
+                return stored;
+            }
+        }
+
+        private Process _Start(string[] args, string[] lines)
+        {
             ProcessStartInfo start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -26,15 +59,10 @@ namespace CallingCardApp.Tests
             args.ToList().ForEach(start.ArgumentList.Add);
             start.Environment["XDG_DATA_HOME"] = Home;
             start.Environment["DOTNET_SYSTEM_GLOBALIZATION_INVARIANT"] = "1";
-            using (Process phone = Process.Start(start))
-            {
-                phone.StandardInput.Write(string.Join("\n", lines) + "\n");
-                phone.StandardInput.Close();
-                string output = phone.StandardOutput.ReadToEnd();
-                phone.WaitForExit();
-                Assert.True(phone.ExitCode == 0, output + phone.StandardError.ReadToEnd());
-                return output;
-            }
+            Process phone = Process.Start(start);
+            phone.StandardInput.Write(string.Join("\n", lines) + "\n");
+            phone.StandardInput.Flush();
+            return phone;
         }
 
         public string Run(params string[] lines)

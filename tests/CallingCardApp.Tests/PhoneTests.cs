@@ -155,10 +155,11 @@ namespace CallingCardApp.Tests
         [Fact]
         public void DeletesAHistoryEntryInEditModeAndClearsHistory()
         {
-            string output = new PhoneSession().Seed(new[] { "Ann|+44 20 7946 0001", "Bo|+44 20 7946 0002" }, NONE, "").Run(
+            string output = new PhoneSession().Seed(new[] { "Ann|+44 20 7946 0001", "Bo|+44 20 7946 0002", "Cy|+1 555 0100" }, NONE, "").Run(
                 "tap Settings", "select RecentsAndFavesPivot 1", "tap Edit", "tap RecentsListBox 0 buttonDelete", "show",
                 "tap Clear History", "show");
             Assert.Contains("RecentsListBox:\n  0. Bo +44 20 7946 0002 United Kingdom ", output);
+            Assert.Contains("  1. Cy +1 555 0100 (buttonDelete", output);
             Assert.DoesNotContain("Ann", output);
             Assert.StartsWith("appbar:", PhoneSession.After(output, "RecentsListBox:\n"));
         }
@@ -189,6 +190,7 @@ namespace CallingCardApp.Tests
             Assert.Contains("FavesListBox:\n  0. <8x6> Alice Martin +44 20 7946 0018 ", output);
             Assert.Contains("RecentsListBox:\n  0. <8x6> Alice Martin +44 20 7946 0018 ", output);
             Assert.EndsWith("(Settings)\ncall: 1-800-123-4567,,,,,,+44 20 7946 0018\n", output);
+            Assert.True(new PhoneSession().StoresWhileRunning("Left|", "tap buttonAddCard", "type nameTextBox Left", "tap Save", "home"));
         }
 
         [Fact]
