@@ -140,11 +140,7 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            PhoneHost._ShowTask(() =>
-            {
-                PhoneHost._Print(("call: " + PhoneNumber + " " + DisplayName).TrimEnd());
-                return null;
-            });
+            PhoneHost._ShowLauncher(() => ("call: " + PhoneNumber + " " + DisplayName).TrimEnd());
         }
     }
 
@@ -176,11 +172,7 @@ namespace Microsoft.Phone.Tasks
     {
         public void Show()
         {
-            PhoneHost._ShowTask(() =>
-            {
-                PhoneHost._Print("marketplace: detail");
-                return null;
-            });
+            PhoneHost._ShowLauncher(() => "marketplace: detail");
         }
     }
 
@@ -188,11 +180,7 @@ namespace Microsoft.Phone.Tasks
     {
         public void Show()
         {
-            PhoneHost._ShowTask(() =>
-            {
-                PhoneHost._Print("marketplace: review");
-                return null;
-            });
+            PhoneHost._ShowLauncher(() => "marketplace: review");
         }
     }
 
@@ -205,11 +193,7 @@ namespace Microsoft.Phone.Tasks
 
         public void Show()
         {
-            PhoneHost._ShowTask(() =>
-            {
-                PhoneHost._Print("browser: " + URL);
-                return null;
-            });
+            PhoneHost._ShowLauncher(() => "browser: " + URL);
         }
     }
 }

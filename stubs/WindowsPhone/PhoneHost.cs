@@ -101,6 +101,18 @@ namespace WindowsPhone
         }
 
         /// <summary>
+        /// A launcher: the phone shows its line, and nothing comes back.
+        /// </summary>
+        internal static void _ShowLauncher(Func<string> shown)
+        {
+            _ShowTask(() =>
+            {
+                _Print(shown());
+                return null;
+            });
+        }
+
+        /// <summary>
         /// An exception from the application raises UnhandledException; unhandled, the phone
         /// prints it and ends with 1.
         /// </summary>
