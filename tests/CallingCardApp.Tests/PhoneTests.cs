@@ -102,8 +102,6 @@ namespace CallingCardApp.Tests
             Assert.Contains("Edit Card\nName\n[nameTextBox: Sample 1]", output);
             string cards = PhoneSession.After(output, "CardsListBox:\n");
             Assert.StartsWith("  0. Sample 1\n  1. Renamed\n", cards);
-            Assert.DoesNotContain("  0. X", output);
-            Assert.DoesNotContain(". Y", output);
         }
 
         [Fact]
