@@ -57,8 +57,7 @@ namespace WindowsPhone
             Theme = _MakeTheme(light);
             Type appType = app.GetTypes().First(t => t.IsSubclassOf(typeof(Application)));
             _Guard(() => Activator.CreateInstance(appType));
-            PhoneApplicationService service = Application.Current.ApplicationLifetimeObjects.OfType<PhoneApplicationService>().First();
-            _Guard(service._Launch);
+            _Guard(_Service._Launch);
             XElement manifest = XElement.Load(Path.Combine(Path.GetDirectoryName(app.Location), "Properties", "WMAppManifest.xml"));
             string start = manifest.Descendants().First(e => e.Name.LocalName == "DefaultTask").Attribute("NavigationPage").Value;
             _Guard(() => _Frame._Navigate(new Uri("/" + start, UriKind.Relative)));
