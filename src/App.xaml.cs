@@ -169,6 +169,7 @@ namespace CallingCardApp
             {
 
             }         
+            isoFile.Dispose();
             // Defaults apply only when no file exists. An existing file that yields no cards
             // leaves the list empty and adds no Faves slots.
             if (useDefaults == true && ViewModel.Items.Count == 0)
@@ -251,6 +252,7 @@ namespace CallingCardApp
                 }
                 sw.Close();
             }
+            isoFile.Dispose();
         }
 
 

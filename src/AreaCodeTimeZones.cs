@@ -32,7 +32,8 @@ namespace CallingCardApp
 
         public void Initialize()
         {
-            if (Interlocked.CompareExchange(ref this._Initialized, 1, 1) == 0)
+            // The flag goes from 0 to 2 while loading, so only the first call starts a loader.
+            if (Interlocked.CompareExchange(ref this._Initialized, 2, 0) == 0)
             {
                 Thread LoadThread = new Thread(new ThreadStart(_LoadDictionaryOnBackgroundThread));
                 LoadThread.Start();
@@ -78,7 +79,7 @@ namespace CallingCardApp
 
                     // The flag is set only after every row is added, so callers that check
                     // IsInitialized never walk a list that is still being filled. If the resource
-                    // is missing, the flag stays 0 and every lookup returns an empty list.
+                    // is missing, the flag stays 2 and every lookup returns an empty list.
                     Interlocked.Exchange(ref this._Initialized, 1);
                 }
             }
@@ -141,8 +142,9 @@ namespace CallingCardApp
                 if (!string.IsNullOrEmpty(text))
                 {
                     result += text + "\r\n";
-                    // Lists at most three rows; after the third it appends "More.." and stops.
-                    if (i++ == 2)
+                    // Lists at most three rows; after the third, if more follow, it appends
+                    // "More.." and stops.
+                    if (i++ == 2 && iddciList.Count > 3)
                     {
                         result += "More..";
                         break;

@@ -281,6 +281,7 @@ namespace CallingCardApp
             var result = MessageBox.Show("Are you sure you want to delete this card?", selectedCard.Name, MessageBoxButton.OKCancel);
             if (result == MessageBoxResult.OK)
             {
+                int deletedIndex = App.ViewModel.Items.IndexOf(this.selectedCard);
                 App.ViewModel.Items.Remove(this.selectedCard);
                 // After a delete, card Ids are renumbered from 1 in list order, e.g. removing the
                 // second of three leaves Ids 1 and 2.
@@ -288,6 +289,14 @@ namespace CallingCardApp
                 {
                     App.ViewModel.Items[x].Id = x+1;
                 }
+                // The chosen card keeps its place in the picker, which is rebuilt as on arrival.
+                if (deletedIndex < (int)App.UserSettings[SELECTED_CARD])
+                {
+                    App.UserSettings[SELECTED_CARD] = (int)App.UserSettings[SELECTED_CARD] - 1;
+                }
+                _fPickerListLoaded = false;
+                SetPickerDialogItemSource();
+                CardListPicker_Loaded(null, null);
             }
         }
 
@@ -343,8 +352,13 @@ namespace CallingCardApp
         private void phoneSelectedTextBlock_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Typing a number clears the contact name, since it may no longer match the number.
+            // The event also follows the chooser setting the box to the number just chosen, which
+            // keeps its name.
+            if (phoneSelectedTextBlock.Text.Trim() != App.ViewModel.NumberChosen)
+            {
+                App.ViewModel.DisplayName = "";
+            }
             App.ViewModel.NumberChosen = phoneSelectedTextBlock.Text.Trim();
-            App.ViewModel.DisplayName = "";
             _NumberChosenChanged();
         }
 

@@ -28,9 +28,9 @@ namespace CallingCardApp
 
         private void buttonAddPauseTwice_Click(object sender, RoutedEventArgs e)
         {
-            // Three commas become one pause step. When read back, consecutive commas merge into a
-            // single step, so this shows as a pause picker at index 2.
-            App.DialingOrderViewModel.DialingOrderList.Add(new DialingOrder(App.DialingOrderViewModel.DialingOrderList.Count.ToString(), ",,,"));
+            // Two commas become one pause step. When read back, consecutive commas merge into a
+            // single step, so this shows as a pause picker at index 1.
+            App.DialingOrderViewModel.DialingOrderList.Add(new DialingOrder(App.DialingOrderViewModel.DialingOrderList.Count.ToString(), ",,"));
             App.CardToEdit.Pattern = App.DialingOrderViewModel.GetPattern();
             this.NavigationService.GoBack();
         }

@@ -327,9 +327,13 @@ namespace CallingCardApp
                 // After removal the remaining Ids are renumbered 1..Count. New cards take Count +
                 // 1 as their Id, so gaps would let Ids collide. Example: deleting card 2 of 3
                 // turns the old card 3 into card 2.
+                int deletedIndex = App.ViewModel.Items.IndexOf(App.CardToEdit);
                 App.ViewModel.Items.Remove(App.CardToEdit);
                 for (int i = 0; i < App.ViewModel.Items.Count; i++)
                     App.ViewModel.Items[i].Id = i + 1;
+                // The card chosen on the cards page keeps its place in the picker.
+                if (deletedIndex < (int)App.UserSettings[CardsListPage.SELECTED_CARD])
+                    App.UserSettings[CardsListPage.SELECTED_CARD] = (int)App.UserSettings[CardsListPage.SELECTED_CARD] - 1;
                 // Reuses cancel to clear the shared state and go back. Because CardToEdit is
                 // nulled there first, the Back navigation finds nothing left to discard.
                 cancelButton_Click(sender, e);

@@ -62,16 +62,18 @@ namespace CallingCardApp
                 App.UserSettings[CURRENT_PIVOT] = CARDS_PIVOT;
             }
             // This restores the last pivot. Setting SelectedIndex can raise
-            // Pivot_SelectionChanged, which rebuilds the app bar buttons before edit mode is
-            // re-entered.
+            // Pivot_SelectionChanged, which rebuilds the app bar buttons and clears the edit mode
+            // flag, so the flag is read first.
+            bool editMode = App.UserSettings.Contains(EDIT_MODE) && (bool)App.UserSettings[EDIT_MODE];
             RecentsAndFavesPivot.SelectedIndex = (int)App.UserSettings[CURRENT_PIVOT];
 
             if (App.UserSettings.Contains(EDIT_MODE))
             {
-                if ((bool)App.UserSettings[EDIT_MODE])
+                if (editMode && doneButton != null)
                 {
                     // Edit mode is re-entered only after the buttons exist, because
-                    // editButton_Click dereferences doneButton and editButton.
+                    // editButton_Click dereferences doneButton and editButton. The cards and
+                    // options panes have none.
                     this.editButton_Click(null, null);
                 }
             }
@@ -83,11 +85,15 @@ namespace CallingCardApp
         protected override void OnNavigatingFrom(System.Windows.Navigation.NavigatingCancelEventArgs e)
         {
             // Back navigation leaves edit mode and favorite positions untouched. Any other
-            // navigation, such as opening the chooser task, also collapses empty favorite slots.
+            // navigation also collapses empty favorite slots, except opening the chooser task,
+            // whose result is written into the slot stored under SELECTED_FAVE.
             if (e.NavigationMode != NavigationMode.Back)
             {
                 App.UserSettings[EDIT_MODE] = false;
-                _RemoveEmptyFaves();
+                if (!s_phoneTaskCalled)
+                {
+                    _RemoveEmptyFaves();
+                }
             }
             base.OnNavigatingFrom(e);
         }

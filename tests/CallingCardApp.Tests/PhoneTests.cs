@@ -40,7 +40,7 @@ namespace CallingCardApp.Tests
                 "type phoneSelectedTextBlock 555 0100", "tap CallButton",
                 "type phoneSelectedTextBlock", "tap CardsList 0 CardName");
             Assert.Contains("[phoneSelectedTextBlock: +1 212 555 0147]", output);
-            Assert.Contains("call: 1-800-123-4567,,,,,,+1 212 555 0147\n", output);
+            Assert.Contains("call: 1-800-123-4567,,,,,,+1 212 555 0147 Bob Lee\n", output);
             Assert.Contains("call: 1-800-123-4567,,,,,,555 0100\n", output);
             Assert.Equal(2, output.Split("call:").Length - 1);
             Assert.EndsWith("message: Please choose a destination number to call\n", output);
@@ -116,22 +116,24 @@ namespace CallingCardApp.Tests
                 "tap buttonDialingSequence", "tap buttonAddWait",
                 "tap buttonDialingSequence", "tap buttonAddPauseTwice", "show",
                 "tap Save", "select CardListPicker 2", "tap buttonPhonebook", "1");
-            Assert.Contains("  6. Step 6. Pause {3} ", output);
-            Assert.Contains("call: ,,,123+44 20 7946 0018,99w,,, Alice Martin\n", output);
+            Assert.Contains("  6. Step 6. Pause {2} ", output);
+            Assert.Contains("call: ,,,123+44 20 7946 0018,99w,, Alice Martin\n", output);
         }
 
         [Fact]
-        public void DeletesACardAfterTheConfirmationAndTheOthersIdsFollow()
+        public void DeletesACardAfterTheConfirmationAndTheChosenCardStaysChosen()
         {
             string output = new PhoneSession().Run(
-                "tap CardsList 0 DeleteImage", "cancel", "tap CardsList 0 DeleteImage", "ok",
-                "tap buttonAddCard", "tap Save",
-                "tap CardsList 1 buttonEditCard", "tap Delete", "ok", "show");
+                "select CardListPicker 1", "tap CardsList 0 DeleteImage", "cancel", "tap CardsList 0 DeleteImage", "ok",
+                "tap buttonPhonebook", "1", "tap buttonAddCard", "tap Save", "select CardListPicker 1",
+                "tap CardsList 0 buttonEditCard", "tap Delete", "ok", "show");
             Assert.Contains("message: Sample 1: Are you sure you want to delete this card?\n", output);
-            Assert.Contains("message: Card #2: Are you sure you want to delete this card?\n", output);
+            Assert.Contains("call: 0044 20 7946 0018 Alice Martin\n", output);
+            Assert.Contains("message: Sample 2 (To Edit before dialing): Are you sure you want to delete this card?\n", output);
             string cards = PhoneSession.After(output, "CardsList:\n");
-            Assert.StartsWith("  0. Sample 2 (To Edit before dialing) ", cards);
+            Assert.StartsWith("  0. Card #2 ", cards);
             Assert.StartsWith("(add card)", cards.Split('\n')[1]);
+            Assert.Contains("CardListPicker:\n* 0. Card #2\n  1. <Direct Dial>\n", cards);
         }
 
         [Fact]
@@ -141,11 +143,13 @@ namespace CallingCardApp.Tests
             string output = new PhoneSession().Seed(new[] { "Ann|+44 20 7946 0001", "Bo|+44 20 7946 0002" }, faves, "").Run(
                 "tap Settings", "select RecentsAndFavesPivot 1", "tap RecentsListBox 0 AddFaveImage",
                 "select RecentsAndFavesPivot 1", "tap RecentsListBox 1 AddFaveImage",
-                "select RecentsAndFavesPivot 2", "tap Edit", "tap FavesListBox 9 buttonMoveUp", "tap FavesListBox 0 buttonDelete", "tap Done",
+                "select RecentsAndFavesPivot 2", "tap Edit", "tap FavesListBox 9 buttonMoveUp", "tap FavesListBox 0 buttonDelete", "tap FavesListBox 0 ChooserImage", "3",
+                "tap FavesListBox 1 buttonDelete", "tap Done",
                 "tap Add Fave", "tap FavesListBox 9 ChooserImage", "2", "tap Done", "show");
             Assert.Contains("message: All Favorites slots have been filled. Please delete a favorite slot to add another.\n", output);
             string list = PhoneSession.After(output, "FavesListBox:\n");
-            Assert.StartsWith("  0. <1x1> F2 ", list);
+            Assert.StartsWith("  0. <1x1> Carla Diaz +61 2 5550 1234 ", list);
+            Assert.Contains("  1. <1x1> F3 ", list);
             Assert.Contains("  7. <1x1> Ann +44 20 7946 0001 ", list);
             Assert.Contains("  8. <1x1> F9 +1 555 0109\n  9. <1x1> Bob Lee +1 212 555 0147\n", list);
         }
@@ -155,7 +159,7 @@ namespace CallingCardApp.Tests
         {
             string output = new PhoneSession().Seed(new[] { "Ann|+44 20 7946 0001", "Bo|+44 20 7946 0002", "Cy|+1 555 0100" }, NONE, "").Run(
                 "tap Settings", "select RecentsAndFavesPivot 1", "tap Edit", "tap RecentsListBox 0 buttonDelete", "show",
-                "tap Clear History", "show");
+                "tap Clear History", "show", "select RecentsAndFavesPivot 0", "back", "tap Settings");
             Assert.Contains("RecentsListBox:\n  0. Bo +44 20 7946 0002 United Kingdom ", output);
             Assert.Contains("  1. Cy +1 555 0100 (buttonDelete", output);
             Assert.DoesNotContain("Ann", output);
