@@ -289,14 +289,22 @@ namespace CallingCardApp
                 {
                     App.ViewModel.Items[x].Id = x+1;
                 }
-                // The chosen card keeps its place in the picker, which is rebuilt as on arrival.
-                if (deletedIndex < (int)App.UserSettings[SELECTED_CARD])
-                {
-                    App.UserSettings[SELECTED_CARD] = (int)App.UserSettings[SELECTED_CARD] - 1;
-                }
+                // The picker is rebuilt as on arrival.
+                KeepChosenCardAfterDelete(deletedIndex);
                 _fPickerListLoaded = false;
                 SetPickerDialogItemSource();
                 CardListPicker_Loaded(null, null);
+            }
+        }
+
+        /// <summary>
+        /// The stored card index follows the chosen card when a card before it is deleted.
+        /// </summary>
+        public static void KeepChosenCardAfterDelete(int deletedIndex)
+        {
+            if (deletedIndex < (int)App.UserSettings[SELECTED_CARD])
+            {
+                App.UserSettings[SELECTED_CARD] = (int)App.UserSettings[SELECTED_CARD] - 1;
             }
         }
 

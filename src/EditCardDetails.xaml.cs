@@ -331,9 +331,7 @@ namespace CallingCardApp
                 App.ViewModel.Items.Remove(App.CardToEdit);
                 for (int i = 0; i < App.ViewModel.Items.Count; i++)
                     App.ViewModel.Items[i].Id = i + 1;
-                // The card chosen on the cards page keeps its place in the picker.
-                if (deletedIndex < (int)App.UserSettings[CardsListPage.SELECTED_CARD])
-                    App.UserSettings[CardsListPage.SELECTED_CARD] = (int)App.UserSettings[CardsListPage.SELECTED_CARD] - 1;
+                CardsListPage.KeepChosenCardAfterDelete(deletedIndex);
                 // Reuses cancel to clear the shared state and go back. Because CardToEdit is
                 // nulled there first, the Back navigation finds nothing left to discard.
                 cancelButton_Click(sender, e);

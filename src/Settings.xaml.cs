@@ -67,15 +67,12 @@ namespace CallingCardApp
             bool editMode = App.UserSettings.Contains(EDIT_MODE) && (bool)App.UserSettings[EDIT_MODE];
             RecentsAndFavesPivot.SelectedIndex = (int)App.UserSettings[CURRENT_PIVOT];
 
-            if (App.UserSettings.Contains(EDIT_MODE))
+            if (editMode && doneButton != null)
             {
-                if (editMode && doneButton != null)
-                {
-                    // Edit mode is re-entered only after the buttons exist, because
-                    // editButton_Click dereferences doneButton and editButton. The cards and
-                    // options panes have none.
-                    this.editButton_Click(null, null);
-                }
+                // Edit mode is re-entered only after the buttons exist, because
+                // editButton_Click dereferences doneButton and editButton. The cards and
+                // options panes have none.
+                this.editButton_Click(null, null);
             }
 
             DataContext = App.ViewModel;         
