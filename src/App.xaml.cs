@@ -149,7 +149,7 @@ namespace CallingCardApp
                                 // line with fewer than five fields throws
                                 // IndexOutOfRangeException, which ends the whole load and keeps
                                 // only the cards read so far.
-                                CardItemViewModel CardEmptyCard = new CardItemViewModel()
+                                CardItemViewModel loadedCard = new CardItemViewModel()
                                 {
                                     Id = id++,
                                     Name = sp[0],
@@ -158,7 +158,7 @@ namespace CallingCardApp
                                     Pin = sp[3],
                                     DestFindRep = sp[4]
                                 };
-                                ViewModel.Items.Add(CardEmptyCard);
+                                ViewModel.Items.Add(loadedCard);
                             }
                         }
                         sr.Close();

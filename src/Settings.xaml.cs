@@ -368,10 +368,10 @@ namespace CallingCardApp
         {
             if (sender is FrameworkElement)
             {
-                FrameworkElement sa = sender as FrameworkElement;
-                if (sa.DataContext is ContactItemViewModel)
+                FrameworkElement fe = sender as FrameworkElement;
+                if (fe.DataContext is ContactItemViewModel)
                 {
-                    ContactItemViewModel cvim = sa.DataContext as ContactItemViewModel;
+                    ContactItemViewModel cvim = fe.DataContext as ContactItemViewModel;
                     // Moving swaps the item with its neighbor. IndexOf is -1 for an item not in
                     // Faves, and the bounds checks reject that case.
                     int index = App.ViewModel.Faves.IndexOf(cvim);
@@ -388,10 +388,10 @@ namespace CallingCardApp
         {
             if (sender is FrameworkElement)
             {
-                FrameworkElement sa = sender as FrameworkElement;
-                if (sa.DataContext is ContactItemViewModel)
+                FrameworkElement fe = sender as FrameworkElement;
+                if (fe.DataContext is ContactItemViewModel)
                 {
-                    ContactItemViewModel cvim = sa.DataContext as ContactItemViewModel;
+                    ContactItemViewModel cvim = fe.DataContext as ContactItemViewModel;
                     int index = App.ViewModel.Faves.IndexOf(cvim);
                     if ((index + 1) < App.ViewModel.Faves.Count)
                     {

@@ -162,15 +162,15 @@ namespace CallingCardApp
                         // Splitting on both "=" and "?" turns "0=+44?1" into {"0","+44","1"} and
                         // "-=" into {"-",""} with flag "0". Any other piece count, such as an
                         // entry with no "=", leaves an empty rule that ApplyFindRepToNumber skips.
-                        string[] strfrend = strstr[i].Split(new string[] { "=", "?" }, StringSplitOptions.None);
+                        string[] pieces = strstr[i].Split(new string[] { "=", "?" }, StringSplitOptions.None);
                         DestFindRepTriples[i] = new string[]{"","","0"};
-                        if (strfrend.Length == 2)
+                        if (pieces.Length == 2)
                         {
-                            DestFindRepTriples[i] = new string[] { strfrend[0], strfrend[1], "0" };
+                            DestFindRepTriples[i] = new string[] { pieces[0], pieces[1], "0" };
                         }
-                        else if (strfrend.Length == 3)
+                        else if (pieces.Length == 3)
                         {
-                            DestFindRepTriples[i] = new string[] { strfrend[0], strfrend[1], strfrend[2] };
+                            DestFindRepTriples[i] = new string[] { pieces[0], pieces[1], pieces[2] };
                         }
                     }
                     NotifyPropertyChanged("DestFindRep");
@@ -258,8 +258,8 @@ namespace CallingCardApp
                         // Only the exact flag "1" limits a rule to the prefix; any other flag
                         // replaces every occurrence. With {"0","+44","1"}, "0201" becomes
                         // "+44201", while without the flag it would become "+442+441".
-                        bool bPlusOne = (strr.Length == 3 && strr[2] == "1");
-                        if (bPlusOne)
+                        bool bPrefixOnly = (strr.Length == 3 && strr[2] == "1");
+                        if (bPrefixOnly)
                         {
                             // replace only a matching prefix at the front of the number
                             if (phoneNumberToDial.StartsWith(strr[0]))
