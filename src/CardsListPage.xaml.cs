@@ -426,7 +426,7 @@ namespace CallingCardApp
         private void CardListPicker_Loaded(object sender, RoutedEventArgs e)
         {
             // get selectedindex
-            var selectedCardIndex = (int)App.UserSettings[SELECTED_CARD]; ;
+            var selectedCardIndex = (int)App.UserSettings[SELECTED_CARD];
             // An index no longer present among the picker items is ignored and the picker keeps
             // its default.
             if (selectedCardIndex < CardListPicker.Items.Count)

@@ -21,8 +21,7 @@ namespace CallingCardApp
 
         public static FrameworkElement GetVisualParent(this FrameworkElement node)
         {
-            var parent = VisualTreeHelper.GetParent(node);
-            return parent as FrameworkElement;
+            return VisualTreeHelper.GetParent(node) as FrameworkElement;
         }
     }
 }

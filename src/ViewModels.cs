@@ -236,11 +236,10 @@ namespace CallingCardApp
             // contains "[n]" or "[p]" is altered by the later steps. For example, "[a],[p]#,[n]"
             // with access "123", PIN "9" and number "555" gives "123,9#,555". Pauses and waits
             // pass through unchanged.
-            string numberToCall = Pattern
+            return Pattern
                                     .Replace(S_ACCESS_NUMBER, AccessNumber)
                                     .Replace(S_NUMBER_TO_DIAL, phoneNumberToDial)
                                     .Replace(S_PIN, Pin);
-            return numberToCall;
         }
 
         /// <summary>
