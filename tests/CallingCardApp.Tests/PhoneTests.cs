@@ -6,7 +6,7 @@ using Xunit;
 namespace CallingCardApp.Tests
 {
     /// <summary>
-    /// One test a job, each a typed session on the phone.
+    /// One test for each thing a user does with the app, each a typed session on the phone.
     /// </summary>
     public class PhoneTests
     {
