@@ -290,9 +290,9 @@ namespace Microsoft.Phone
             source.CopyTo(rest);
             StbImageSharp.ImageResult image = StbImageSharp.ImageResult.FromMemory(rest.ToArray(), StbImageSharp.ColorComponents.RedGreenBlueAlpha);
             WriteableBitmap bitmap = new WriteableBitmap(image.Width, image.Height);
+            byte[] d = image.Data;
             for (int i = 0; i < bitmap.Pixels.Length; i++)
             {
-                byte[] d = image.Data;
                 bitmap.Pixels[i] = (d[4 * i + 3] << 24) | (d[4 * i] << 16) | (d[4 * i + 1] << 8) | d[4 * i + 2];
             }
             return bitmap;

@@ -290,6 +290,12 @@ namespace WindowsPhone
             return true;
         }
 
+        private static bool _IsDisabled(FrameworkElement element)
+        {
+            Control control = element as Control;
+            return control != null && !control.IsEnabled;
+        }
+
         private static void _Tap(FrameworkElement scope, string name)
         {
             if (scope == null)
@@ -307,7 +313,7 @@ namespace WindowsPhone
                 return;
             }
             element = _Find(scope, name);
-            if (element is Control && !((Control)element).IsEnabled)
+            if (_IsDisabled(element))
             {
                 _Print("disabled: " + name);
             }
@@ -370,7 +376,7 @@ namespace WindowsPhone
             else if (element is ItemsControl)
             {
                 ItemsControl items = (ItemsControl)element;
-                _Print(indent + element.Name + ":" + (element is Control && !((Control)element).IsEnabled ? " disabled" : ""));
+                _Print(indent + element.Name + ":" + (_IsDisabled(element) ? " disabled" : ""));
                 for (int i = 0; i < items._Containers.Count; i++)
                 {
                     List<string> texts = new List<string>();
@@ -410,7 +416,7 @@ namespace WindowsPhone
             {
                 return;
             }
-            string disabled = element is Control && !((Control)element).IsEnabled ? " disabled" : "";
+            string disabled = _IsDisabled(element) ? " disabled" : "";
             if (element is TextBlock)
             {
                 if (!string.IsNullOrEmpty(((TextBlock)element).Text))
